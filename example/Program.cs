@@ -72,6 +72,9 @@ input.jump.down = true;
 input.moveVector = new Vector3(1f, 0f, 0f);
 Tick(25);
 Show("Jump held in the air for 0.5 s");
+while (jetpack.Fuel > 0.8f) Tick(1);
+Show("Tank low");
+Gauge("when low");
 while (jetpack.Fuel > 0f) Tick(1);
 Show("Tank dry");
 Gauge("when empty");
@@ -86,7 +89,6 @@ Show("Released for 1.6 s");
 motor.isGrounded = true;
 Tick(50);
 Show("Landed for 1 s");
-Gauge("when low");
 
 Console.WriteLine("\n-- Skills");
 input.moveVector = Vector3.zero;

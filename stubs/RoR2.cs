@@ -225,7 +225,7 @@ namespace RoR2
 
     public class BlastAttack
     {
-        public enum FalloffModel { None, Linear }
+        public enum FalloffModel { None }
 
         public static readonly List<BlastAttack> Fired = new List<BlastAttack>();
 

@@ -113,20 +113,13 @@ namespace UnityEngine
 
     public class Texture : Object { }
 
+    /// <summary>Nothing is rendered, so the pixels are not kept.</summary>
     public class Texture2D : Texture
     {
-        readonly int width;
-        readonly Color[] pixels;
+        public Texture2D(int width, int height) { }
 
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            pixels = new Color[width * height];
-        }
+        public void SetPixel(int x, int y, Color color) { }
 
-        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-
-        /// <summary>Uploads to the GPU in the engine; there is no GPU here.</summary>
         public void Apply() { }
     }
 
