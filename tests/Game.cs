@@ -68,6 +68,15 @@ namespace Scrapjack.Tests
             Tick();
         }
 
+        /// <summary>Ticks while the state still runs, then past its end: the machine is back in its main state.</summary>
+        protected void RunsThenEnds<T>(string machine, int ticks)
+        {
+            Tick(ticks);
+            Assert.IsType<T>(State(machine));
+            Tick(4);
+            Assert.IsType<Idle>(State(machine));
+        }
+
         protected static void Near(Vector3 expected, Vector3 actual)
         {
             Assert.Equal(expected.x, actual.x, 3);

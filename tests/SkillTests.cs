@@ -50,10 +50,7 @@ namespace Scrapjack.Tests
             Assert.Equal(Util.QuaternionSafeLookRotation(Input.aimDirection), rocket.rotation);
             Near(new Vector3(0f, 18f, 0f), Motor.velocity);
 
-            Tick(18);
-            Assert.IsType<FirePocketRocket>(State("Weapon"));
-            Tick(3);
-            Assert.IsType<Idle>(State("Weapon"));
+            RunsThenEnds<FirePocketRocket>("Weapon", 18);
         }
 
         [Fact]
@@ -90,10 +87,7 @@ namespace Scrapjack.Tests
                 (blast.baseDamage, blast.radius, blast.position, blast.attackerFiltering, blast.falloffModel));
             Assert.Same(Body, blast.attacker);
 
-            Tick(15);
-            Assert.IsType<JetBoost>(State("Body"));
-            Tick(3);
-            Assert.IsType<Idle>(State("Body"));
+            RunsThenEnds<JetBoost>("Body", 15);
         }
 
         [Fact]
@@ -128,10 +122,7 @@ namespace Scrapjack.Tests
             Near(new Vector3(0f, 0f, -22f), Motor.velocity);
             Assert.Equal(new[] { -3f, -4f, -1f, 1f }, Body.GetComponent<CameraTargetParams>().recoil.Single());
 
-            Tick(28);
-            Assert.IsType<FireOverkill>(State("Weapon"));
-            Tick(4);
-            Assert.IsType<Idle>(State("Weapon"));
+            RunsThenEnds<FireOverkill>("Weapon", 28);
         }
 
         [Fact]
