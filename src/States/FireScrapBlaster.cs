@@ -4,6 +4,7 @@
  * gives 0.08 s. With no cooldown and no key press needed, holding the button re-enters the state
  * repeatedly.
  */
+using System.Runtime.CompilerServices;
 using EntityStates;
 using RoR2;
 using UnityEngine;
@@ -17,9 +18,9 @@ namespace Scrapjack.States
         public static float Force = 100f;
 
         /// <summary>
-        /// Static, so every instance of this state on every body shares one alternation.
+        /// The bodies whose last shot came from the left hand, so each body keeps its own alternation.
         /// </summary>
-        static bool leftHand;
+        static readonly ConditionalWeakTable<GameObject, object> leftHandBodies = new ConditionalWeakTable<GameObject, object>();
         float duration;
 
         public override void OnEnter()
@@ -28,7 +29,8 @@ namespace Scrapjack.States
             duration = BaseDuration / attackSpeedStat;
             // Toggled before use, so the animation layer and the muzzle always come from the same
             // side.
-            leftHand = !leftHand;
+            bool leftHand = !leftHandBodies.Remove(gameObject);
+            if (leftHand) leftHandBodies.Add(gameObject, null);
             string muzzle = leftHand ? "MuzzleLeft" : "MuzzleRight";
             var aimRay = GetAimRay();
             StartAimMode(aimRay, 2f, false);
