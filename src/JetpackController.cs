@@ -85,12 +85,12 @@ namespace Scrapjack
                 vel.y = Mathf.MoveTowards(vel.y, targetY, ThrustAcceleration * dt);
 
                 // steer while flying, capped at a multiple of move speed
-                Vector3 input3 = input.moveVector;
-                input3.y = 0f;
-                if (input3.sqrMagnitude > 0.01f)
+                Vector3 moveInput = input.moveVector;
+                moveInput.y = 0f;
+                if (moveInput.sqrMagnitude > 0.01f)
                 {
                     var horiz = new Vector3(vel.x, 0f, vel.z);
-                    Vector3 target = input3.normalized * body.moveSpeed * AirSteerSpeedMult;
+                    Vector3 target = moveInput.normalized * body.moveSpeed * AirSteerSpeedMult;
                     // Pushes only while speed along the input is under the cap. At moveSpeed 7.5
                     // the cap is 11.25, so faster motion in that direction from boosts or recoil
                     // is not pulled back.
