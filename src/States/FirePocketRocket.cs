@@ -45,16 +45,16 @@ namespace Scrapjack.States
                 if (characterMotor)
                 {
                     // recoil is weaker on the ground, unless the rocket is aimed down
-                    float upwardFactor = characterMotor.isGrounded ? 0.35f : 1f;
+                    float recoilFactor = characterMotor.isGrounded ? 0.35f : 1f;
                     // Aiming more than about 17° below horizontal ungrounds the body for 0.1 s.
                     // The motor then accepts the full 18 upward push instead of holding the body
                     // to the ground.
                     if (characterMotor.isGrounded && aimRay.direction.y < -0.3f)
                     {
                         characterMotor.Motor.ForceUnground(0.1f);
-                        upwardFactor = 1f;
+                        recoilFactor = 1f;
                     }
-                    var recoil = -aimRay.direction * RecoilSpeed * upwardFactor;
+                    var recoil = -aimRay.direction * RecoilSpeed * recoilFactor;
                     var vel = characterMotor.velocity;
                     // Falling speed is cleared before an upward kick, so firing straight down
                     // while falling at -15 gives +18, not +3.
